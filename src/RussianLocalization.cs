@@ -8,6 +8,7 @@ using BepInEx.Configuration;
 using HarmonyLib;
 using TMPro;
 using UnityEngine;
+using UnityEngine.AddressableAssets;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using UnityEngine.Localization.Tables;
@@ -242,6 +243,16 @@ internal sealed class RussianTableProvider : ITableProvider
     {
         this.tables = tables;
         this.previous = previous;
+    }
+
+    public AsyncOperationHandle<TTable> ProvideTableAsync<TTable>(string tableCollectionName, Locale locale) where TTable : LocalizationTable
+    {
+        if (locale.Identifier.Code == "ru" && tables.TryGetValue(tableCollectionName, out var table))
+        {
+            return Addressables.ResourceManager.CreateCompletedOperation(table as TTable, null);
+        }
+        // A default handle makes the localization system load the game's own table.
+        return previous != null ? previous.ProvideTableAsync<TTable>(tableCollectionName, locale) : default;
     }
 }
 
