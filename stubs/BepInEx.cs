@@ -11,7 +11,6 @@ using UnityEngine;
 
 namespace BepInEx
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
         public BepInPlugin(string GUID, string Name, string Version)

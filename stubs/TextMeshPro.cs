@@ -48,13 +48,11 @@ namespace TMPro
 
     public enum TextWrappingModes
     {
-        NoWrap,
-        Normal
+        NoWrap
     }
 
     public enum TextAlignmentOptions
     {
-        Left,
         Center
     }
 }

@@ -317,8 +317,7 @@ namespace UnityEngine.UI
 
         public enum Type
         {
-            Simple,
-            Sliced
+            Simple
         }
     }
 
