@@ -98,8 +98,9 @@ public static class StandInGame
         var language = ScriptableObject.CreateInstance<Language>();
         language.Locale = english;
         language.DisplayName = "English";
-        manager.AddComponent<LocaleManager>().Languages.Add(language);
-        LocaleManager.Instance.Locales.Add(english);
+        var localeManager = manager.AddComponent<LocaleManager>();
+        localeManager.Languages.Add(language);
+        localeManager.Locales.Add(english);
 
         SceneManager.scenes["Menu"] = () =>
         {
