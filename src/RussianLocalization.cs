@@ -302,6 +302,8 @@ internal static class StaticText
 
     private static void Prefix(TMP_Text __instance, ref string value)
     {
+        // A new value replaces what was remembered, so Refresh never puts back an older phrase.
+        originals.Remove(__instance);
         if (value == null)
         {
             return;

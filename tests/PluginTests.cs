@@ -123,11 +123,13 @@ public sealed class PluginTests : IDisposable
     public void FixedTextsReadInRussianUnderRussianOnly()
     {
         Load();
-        Assert.Equal("Разработчик", NewText("Developed by").text);
+        var reused = NewText("Developed by");
+        Assert.Equal("Разработчик", reused.text);
+        reused.text = "Score";
         Assert.Equal("Спасибо всем участникам сервера Discord за отзывы и поддержку. Bye",
             NewText("With thanks to everyone in the Discord server for their feedback and support. Bye").text);
         Pick("en");
-        Assert.Equal("Developed by", NewText("Developed by").text);
+        Assert.Equal(("Developed by", "Score"), (NewText("Developed by").text, reused.text));
     }
 
     [Theory]
