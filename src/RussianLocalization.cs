@@ -130,8 +130,7 @@ public sealed class RussianLocalization : BaseUnityPlugin
         language.Locale = russian;
         language.DisplayName = "Русский";
         DontDestroyOnLoad(language);
-        // Set before RegisterLanguage, EnsureFont and the banner run, because each of them checks
-        // the ready flag.
+        // Set before RegisterLanguage runs, because it checks the ready flag.
         ready = true;
         RegisterLanguage(LocaleManager.Instance);
         EnsureFont();
@@ -388,8 +387,8 @@ internal static class TimeFormatPatch
     {
         if (StaticText.IsRussian)
         {
-            // Minutes go first so that "m " is replaced before any "s"; "2m 5s" becomes "2 мин 5
-            // с".
+            // Minutes go first so that "m " is replaced before any "s":
+            // "2m 5s" becomes "2 мин 5 с".
             __result = __result.Replace("m ", " мин ").Replace("s", " с");
         }
     }
